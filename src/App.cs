@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using Lantevan.CustomBazinga.Win32.Sync;
 using Lantevan.LocalSignTray.Properties;
 
 namespace Lantevan.LocalSignTray
@@ -37,8 +36,8 @@ namespace Lantevan.LocalSignTray
 		private static void ShowError()
 		{
 			MessageBox.Show(
-				Properties.Resources.ApplicationAlreadyStarted,
-				Properties.Resources.LocalSignServiceName,
+				string.Format(Lantevan.LocalSignTray.Properties.Resources.ApplicationAlreadyStarted, ApplicationName),
+				Lantevan.LocalSignTray.Properties.Resources.LocalSignServiceName,
 				MessageBoxButton.OK,
 				MessageBoxImage.Error);
 		}

@@ -1,4 +1,3 @@
-using Lantevan.CustomBazinga.Pki.Factories;
 using Lantevan.Lss.Common.Extensions;
 using Lantevan.Lss.Logic;
 using Lantevan.Lss.Logic.Authorization;
@@ -17,7 +16,7 @@ using Lantevan.Lss.Logic.Implementation.DocumentView;
 using Lantevan.Lss.Logic.Implementation.Locking;
 using Lantevan.Lss.Logic.Locking;
 using Lss.Logic.Implementation;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Security.Cryptography.X509Certificates;
 namespace Lantevan.LocalSignTray.Configurations
