@@ -1,9 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
+using System.Linq;
 using System.Net.Http;
 using System.ServiceModel.Configuration;
 using System.Text;
-using Lantevan.LocalSignTray;
+using System.Threading;
+using System.Web.Script.Serialization;
+using System.Windows.Forms;
+using Lantevan.LocalSignTray.Configurations;
+using Lantevan.Lss.Logic;
+using Lantevan.Lss.Logic.Authorization.ByPass;
+using Lantevan.Lss.Logic.Configuration;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -16,7 +24,10 @@ namespace Lantevan.LocalSignTray.Tests
 	public sealed class ServiceFixture : IDisposable
 	{
 		public static readonly Uri Address = ((ServicesSection)ConfigurationManager.GetSection("system.serviceModel/services")).Services[0].Endpoints[0].Address;
+		public const string Site = "https://shop.example";
+		public static readonly DIContainer Container = ContainerConfigurator.GetConfiguredContainer();
 		private static readonly HttpClient client = new HttpClient();
+		private static readonly JavaScriptSerializer json = new JavaScriptSerializer { MaxJsonLength = int.MaxValue };
 
 		public ServiceFixture()
 		{
@@ -42,6 +53,42 @@ namespace Lantevan.LocalSignTray.Tests
 		public static string Post(string type, string json, string origin = null)
 		{
 			return Send(type, json, origin).Content.ReadAsStringAsync().Result;
+		}
+
+		/// <summary>
+		/// What a verified licence for shop.example (https only) gives; the bypass book gets it only when asked.
+		/// </summary>
+		public static void License(bool bypass)
+		{
+			var sites = new List<LicensedWebsite> { new LicensedWebsite { Domain = "shop.example", Protocols = new[] { "https" } } };
+			Container.Resolve<IWebsiteFilter>().InitializeWhiteListDomains(sites);
+			Container.Resolve<IWebsitesBypassBook>().InitializeBypassDomains(bypass ? sites : new List<LicensedWebsite>());
+		}
+
+		public static Dictionary<string, object> Call(string type, object task, string origin = Site)
+		{
+			return json.Deserialize<Dictionary<string, object>>(Post(type, json.Serialize(task), origin));
+		}
+
+		public static void AssertError(string message, Dictionary<string, object> report)
+		{
+			Assert.False((bool)report["IsSuccessful"]);
+			Assert.Equal(message, report["ErrorMessage"]);
+		}
+
+		/// <summary>
+		/// Waits for the program's window with this name, then does the action on its thread.
+		/// </summary>
+		public static void Answer(string formName, Action<Form> action)
+		{
+			Form form = ProgramTests.WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Name == formName && x.Visible));
+			Assert.NotNull(form);
+			form.Invoke(new Action(() => action(form)));
+		}
+
+		public static void Click(Form form, string buttonName)
+		{
+			((Button)form.Controls.Find(buttonName, true)[0]).PerformClick();
 		}
 
 		public void Dispose()
