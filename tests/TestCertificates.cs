@@ -25,7 +25,7 @@ namespace Lantevan.LocalSignTray.Tests
 		public static X509Certificate2[] Install(params string[] names)
 		{
 			Change(StoreName.Root, x => x.Add(new X509Certificate2(Load("ca").RawData)));
-			Change(StoreName.My, x => x.RemoveRange(x.Certificates));
+			Change(StoreName.My, x => x.Certificates.Cast<X509Certificate2>().ToList().ForEach(x.Remove));
 			return names.Select(name =>
 			{
 				X509Certificate2 withKey = Load(name);
