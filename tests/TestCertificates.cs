@@ -29,9 +29,10 @@ namespace Lantevan.LocalSignTray.Tests
 			return names.Select(name =>
 			{
 				X509Certificate2 withKey = Load(name);
-				string containerName = "lss-test-" + name;
-				var key = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = containerName }) { PersistKeyInCsp = true };
+				string containerName = "lss-test-" + Guid.NewGuid().ToString("N");
+				var key = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = containerName });
 				key.ImportParameters(withKey.GetRSAPrivateKey().ExportParameters(true));
+				key.PersistKeyInCsp = true;
 				var certificate = new X509Certificate2(withKey.RawData);
 				Change(StoreName.My, x => x.Add(certificate));
 				new PrivateKeyLinkStore(StoreLocation.CurrentUser).Link(certificate.Thumbprint, containerName);
