@@ -1,11 +1,12 @@
 // Stand-in for Nelibur.ServiceModel (not served): the WCF service that takes
 // POST {endpoint}/Post?type=NAME with the request as JSON and answers the processor's result as JSON.
+using System;
+using System.Linq;
 using System.Net;
 using System.Runtime.Serialization.Json;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Web;
-using System.Web;
 
 namespace Nelibur.ServiceModel.Services.Default
 {
@@ -22,7 +23,8 @@ namespace Nelibur.ServiceModel.Services.Default
 	{
 		public Message Post(Message message)
 		{
-			string typeName = HttpUtility.ParseQueryString(OperationContext.Current.IncomingMessageHeaders.To.Query)["type"];
+			string typeName = OperationContext.Current.IncomingMessageHeaders.To.Query.TrimStart('?').Split('&')
+				.Select(x => x.Split('=')).Where(x => x[0] == "type").Select(x => Uri.UnescapeDataString(x.Last())).FirstOrDefault();
 			NeliburRestService.Binding binding = NeliburRestService.GetBinding(typeName);
 			if (binding == null)
 			{

@@ -54,6 +54,7 @@ namespace Lantevan.Lss.Logic.Implementation.CertificateCreation
 	public sealed class UserCertificateRequestCreator
 	{
 		private const int KeySize = 2048;
+		private const int RsaFullProviderType = 1;
 		private readonly ICertificateRequestStore certificateRequestStore;
 
 		public UserCertificateRequestCreator(ICertificateRequestStore certificateRequestStore)
@@ -63,7 +64,7 @@ namespace Lantevan.Lss.Logic.Implementation.CertificateCreation
 
 		public string Create(CertificateRequestParameters parameters)
 		{
-			var cspParameters = new CspParameters(24, parameters.CryptoProvider, parameters.ContainerNameForCsp);
+			var cspParameters = new CspParameters(RsaFullProviderType, parameters.CryptoProvider, parameters.ContainerNameForCsp);
 			using (var key = new RSACryptoServiceProvider(KeySize, cspParameters) { PersistKeyInCsp = true })
 			{
 				AsymmetricCipherKeyPair keyPair = DotNetUtilities.GetRsaKeyPair(key);

@@ -6,16 +6,15 @@ using Lantevan.Lss.Logic.CryptoProviders;
 namespace Lantevan.Lss.Logic.Implementation.CryptoProviders
 {
 	/// <summary>
-	/// Криптопровайдеры RSA, в которых создается ключ запроса на сертификат.
+	/// Криптопровайдеры RSA (тип PROV_RSA_FULL), в которых создается ключ запроса на сертификат.
 	/// </summary>
 	public sealed class CryptoProviderInformer : ICryptoProviderInformer
 	{
-		private const string DefaultProvider = "Microsoft Enhanced RSA and AES Cryptographic Provider";
+		private const string DefaultProvider = "Microsoft Enhanced Cryptographic Provider v1.0";
 
 		private static readonly string[] providers =
 		{
 			DefaultProvider,
-			"Microsoft Enhanced Cryptographic Provider v1.0",
 			"Microsoft Strong Cryptographic Provider",
 			"Microsoft Base Cryptographic Provider v1.0"
 		};
