@@ -1,10 +1,8 @@
+// Заглушка: пустой значок трея вместо значка программы, которого нет.
 using System.Drawing;
 
 namespace Lantevan.Lss.UI.Properties
 {
-	/// <summary>
-	/// Заглушка: пустой значок трея вместо значка программы, которого нет.
-	/// </summary>
 	public static class Resources
 	{
 		public static Icon LocalSignService => Icon.FromHandle(new Bitmap(16, 16).GetHicon());
