@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Lantevan.CustomBazinga.Pki.Oid;
 using Lantevan.Lss.Common.Extensions;
@@ -67,8 +66,7 @@ namespace Lantevan.Lss.Logic.Implementation
 			{
 				return certificate;
 			}
-			var cspParameters = new CspParameters { KeyContainerName = containerName, Flags = CspProviderFlags.UseExistingKey };
-			return certificate.CopyWithPrivateKey(new RSACryptoServiceProvider(cspParameters));
+			return certificate.CopyWithPrivateKey(PrivateKeyLinkStore.OpenKey(containerName));
 		}
 	}
 }

@@ -1,3 +1,4 @@
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
 namespace Lantevan.Lss.Logic.Implementation
@@ -19,6 +20,14 @@ namespace Lantevan.Lss.Logic.Implementation
 		public string GetContainerName(string thumbprint)
 		{
 			return links.Get(thumbprint.ToUpperInvariant());
+		}
+
+		/// <summary>
+		/// Ключ из существующего контейнера CSP.
+		/// </summary>
+		internal static RSACryptoServiceProvider OpenKey(string containerName)
+		{
+			return new RSACryptoServiceProvider(new CspParameters { KeyContainerName = containerName, Flags = CspProviderFlags.UseExistingKey });
 		}
 	}
 }

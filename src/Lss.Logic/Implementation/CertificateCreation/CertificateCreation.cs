@@ -41,11 +41,6 @@ namespace Lantevan.Lss.Logic.Implementation.CertificateCreation
 		{
 			return Convert.ToBase64String(key.ExportParameters(false).Modulus);
 		}
-
-		internal static RSACryptoServiceProvider OpenKey(string containerName)
-		{
-			return new RSACryptoServiceProvider(new CspParameters { KeyContainerName = containerName, Flags = CspProviderFlags.UseExistingKey });
-		}
 	}
 
 	/// <summary>
@@ -110,7 +105,7 @@ namespace Lantevan.Lss.Logic.Implementation.CertificateCreation
 			store.Open(OpenFlags.ReadWrite);
 			try
 			{
-				store.Add(certificate.CopyWithPrivateKey(CertificateRequestStore.OpenKey(containerName)));
+				store.Add(certificate.CopyWithPrivateKey(PrivateKeyLinkStore.OpenKey(containerName)));
 			}
 			finally
 			{
