@@ -35,14 +35,26 @@ namespace Lantevan.CustomBazinga.Xml
 		public bool Verify(string xml, out X509Certificate2 certificate)
 		{
 			XmlDocument document = Load(xml);
-			XmlElement signature = document.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl).OfType<XmlElement>().FirstOrDefault()
-				?? throw new CryptographicException("Документ не содержит XML-подписи.");
-			var signedXml = new SignedXml(document);
-			signedXml.LoadXml(signature);
+			SignedXml signedXml = ReadSignature(document) ?? throw new CryptographicException("Документ не содержит XML-подписи.");
 			X509Certificate found = signedXml.KeyInfo.OfType<KeyInfoX509Data>().SelectMany(x => x.Certificates.OfType<X509Certificate>()).FirstOrDefault()
 				?? throw new CryptographicException("XML-подпись не содержит сертификата.");
 			certificate = new X509Certificate2(found);
 			return signedXml.CheckSignature(certificate, true);
+		}
+
+		/// <summary>
+		/// XML-подпись документа или null, если ее нет.
+		/// </summary>
+		internal static SignedXml ReadSignature(XmlDocument document)
+		{
+			XmlElement signature = document.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl).OfType<XmlElement>().FirstOrDefault();
+			if (signature == null)
+			{
+				return null;
+			}
+			var signedXml = new SignedXml(document);
+			signedXml.LoadXml(signature);
+			return signedXml;
 		}
 
 		internal static XmlDocument Load(string xml)

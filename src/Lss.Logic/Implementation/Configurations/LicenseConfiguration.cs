@@ -6,6 +6,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Xml;
 using System.Xml.Linq;
+using Lantevan.CustomBazinga.Xml;
 using Lantevan.Lss.Logic.Configuration;
 
 namespace Lantevan.Lss.Logic.Implementation.Configurations
@@ -22,10 +23,7 @@ namespace Lantevan.Lss.Logic.Implementation.Configurations
 			var document = new XmlDocument { PreserveWhitespace = true };
 			document.Load(LicenseConfigurationLoader.GetPath(LicenseConfigurationLoader.LicenseFileName));
 			var certificate = new X509Certificate2(LicenseConfigurationLoader.GetPath(LicensingCertificateFileName));
-			XmlElement signature = document.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl).OfType<XmlElement>().FirstOrDefault()
-				?? throw new CryptographicException("Файл лицензии не подписан.");
-			var signedXml = new SignedXml(document);
-			signedXml.LoadXml(signature);
+			SignedXml signedXml = XmlSignVerifier.ReadSignature(document) ?? throw new CryptographicException("Файл лицензии не подписан.");
 			if (!signedXml.CheckSignature(certificate, true))
 			{
 				throw new CryptographicException("Подпись файла лицензии недействительна.");
