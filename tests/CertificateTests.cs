@@ -50,7 +50,7 @@ namespace Lantevan.LocalSignTray.Tests
 			Task<Dictionary<string, object>> answer = Task.Run(() =>
 				ServiceFixture.Call("SelectCertificateTask", new { RequestId = "s", DisableCertificateVerification = true }));
 
-			ServiceFixture.Answer("certificateSelector", form => form.Close());
+			ServiceFixture.Answer("certificateSelector", answer, form => form.Close());
 
 			ServiceFixture.AssertError(Declined, answer.Result);
 		}
@@ -64,19 +64,19 @@ namespace Lantevan.LocalSignTray.Tests
 			controller.TryActivateCertificateSelectionDialog();
 
 			Task<bool> selecting = Task.Run(() => controller.SelectDefaultCertificate());
-			ServiceFixture.Answer("certificateSelector", form =>
+			ServiceFixture.Answer("certificateSelector", selecting, form =>
 			{
 				var list = (ListBox)form.Controls.Find("certificates", true)[0];
 				Assert.Equal(2, list.Items.Count);
 				list.SelectedIndex = list.Items.Cast<string>().ToList().FindIndex(x => x.StartsWith("Lss Expired User"));
 			});
 			controller.TryActivateCertificateSelectionDialog();
-			ServiceFixture.Answer("certificateSelector", form => ServiceFixture.Click(form, "selectButton"));
+			ServiceFixture.Answer("certificateSelector", selecting, form => ServiceFixture.Click(form, "selectButton"));
 			Assert.True(selecting.Result);
 			Assert.Equal(expired.Thumbprint, NewAppSettings().DefaultCertificate.Thumbprint);
 
 			selecting = Task.Run(() => controller.SelectDefaultCertificate());
-			ServiceFixture.Answer("certificateSelector", form => form.Close());
+			ServiceFixture.Answer("certificateSelector", selecting, form => form.Close());
 			Assert.False(selecting.Result);
 			Assert.Equal(expired.Thumbprint, NewAppSettings().DefaultCertificate.Thumbprint);
 

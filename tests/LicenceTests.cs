@@ -80,7 +80,7 @@ namespace Lantevan.LocalSignTray.Tests
 			ServiceFixture.License(bypass: false);
 			Task<Dictionary<string, object>> answer = Task.Run(() => ServiceFixture.Call("DecryptTask", new { RequestId = "d", EncryptedData = "AQID" }));
 
-			ServiceFixture.Answer("authorizationForm", form =>
+			ServiceFixture.Answer("authorizationForm", answer, form =>
 			{
 				string info = form.Controls.Find("info", true)[0].Text;
 				Assert.Contains(ServiceFixture.Site, info);

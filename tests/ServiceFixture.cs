@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.ServiceModel.Configuration;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Web.Script.Serialization;
 using System.Windows.Forms;
 using Lantevan.LocalSignTray.Configurations;
@@ -77,12 +78,13 @@ namespace Lantevan.LocalSignTray.Tests
 		}
 
 		/// <summary>
-		/// Waits for the program's window with this name, then does the action on its thread.
+		/// Waits for the program's window with this name, then does the action on its thread; when none opens, tells how the pending call ended.
 		/// </summary>
-		public static void Answer(string formName, Action<Form> action)
+		public static void Answer(string formName, Task pending, Action<Form> action)
 		{
 			Form form = ProgramTests.WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Name == formName && x.Visible));
-			Assert.NotNull(form);
+			Assert.True(form != null, formName + " did not open: " + (pending.IsFaulted ? pending.Exception.ToString()
+				: pending.IsCompleted ? json.Serialize(pending.GetType().GetProperty("Result").GetValue(pending)) : "no answer yet"));
 			form.Invoke(new Action(() => action(form)));
 		}
 
