@@ -13,8 +13,10 @@ namespace Lantevan.LocalSignTray
         {
             try
             {
-                var process = new Process { StartInfo = GetStartInfo() };
-                process.Start();
+                using (var process = new Process { StartInfo = GetStartInfo() })
+                {
+                    process.Start();
+                }
             }
             catch (Exception ex)
             {
@@ -39,7 +41,7 @@ namespace Lantevan.LocalSignTray
         }
         private static string GetFileServerPath()
         {
-            string fileServerPath = Path.GetFullPath(RelativeExePath);
+            string fileServerPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, RelativeExePath);
             logger.Info($"Путь к FileServer: {fileServerPath}");
             return fileServerPath;
         }

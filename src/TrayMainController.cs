@@ -124,9 +124,9 @@ namespace Lantevan.LocalSignTray
 		/// </summary>
 		public void StopServices()
 		{
-			// Abort closes the host at once without waiting for requests in progress; it assumes
-			// StartServices has run.
-			service.Abort();
+			// Abort closes the host at once without waiting for requests in progress; there is no
+			// host when StartServices failed before creating it.
+			service?.Abort();
 
 			if (IsDeveloperMode())
 			{

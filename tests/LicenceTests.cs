@@ -74,11 +74,13 @@ namespace Lantevan.LocalSignTray.Tests
 			Assert.Equal("DialogAuthorizer", factory.CreateAuthorizer(verifying).GetType().Name);
 		}
 
-		[Fact]
-		public void DialogShowsWebsiteAndOperationAndDecliningAnswersError()
+		[Theory]
+		[InlineData("DecryptTask", "EncryptedData")]
+		[InlineData("DecryptAndVerifyTask", "EnctyptedDataAndSign")]
+		public void DialogShowsWebsiteAndOperationAndDecliningAnswersError(string type, string field)
 		{
 			ServiceFixture.License(bypass: false);
-			Task<Dictionary<string, object>> answer = Task.Run(() => ServiceFixture.Call("DecryptTask", new { RequestId = "d", EncryptedData = "AQID" }));
+			Task<Dictionary<string, object>> answer = Task.Run(() => ServiceFixture.Call(type, new Dictionary<string, object> { ["RequestId"] = "d", [field] = "AQID" }));
 
 			ServiceFixture.Answer("authorizationForm", answer, form =>
 			{

@@ -16,7 +16,7 @@ namespace Lantevan.LocalSignTray.Tests
 		[Fact]
 		public void FileServerStarterStartsAndStopsTheFileServer()
 		{
-			Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+			Environment.CurrentDirectory = Path.GetTempPath();
 			var starter = new FileServerStarter();
 			var client = new HttpClient();
 			const string address = "http://localhost:8096/Lantevan.Lss.Sdk.FileServer.exe.config";

@@ -28,6 +28,7 @@ namespace Lantevan.LocalSignTray.Tests
 		[Fact]
 		public void StopServicesClosesTheService()
 		{
+			new TrayMainController().StopServices();
 			fixture.Controller.StopServices();
 			try
 			{

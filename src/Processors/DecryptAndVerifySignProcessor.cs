@@ -29,8 +29,8 @@ namespace Lantevan.LocalSignTray.Processors
         {
             task.EnctyptedDataAndSign.AssertNotEmpty("Данные для расшифровки и проверки пустые или некорректно закодированы в Base64.");
             DocumentToDecryptAndVerify documentToDecryptAndVerify = new DocumentToDecryptAndVerify(task);
-            DecryptAndVerifySignReport result = documentToDecryptAndVerify.DecryptAndVerifySign(decryptor, signatureVerifier);
             Authorize(documentToDecryptAndVerify);
+            DecryptAndVerifySignReport result = documentToDecryptAndVerify.DecryptAndVerifySign(decryptor, signatureVerifier);
             return result;
         }
     }
