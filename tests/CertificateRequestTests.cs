@@ -1,11 +1,15 @@
 using System;
+using System.Linq;
+using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using Lantevan.Lss.Logic;
+using Lantevan.Lss.Logic.Implementation.CertificateCreation;
 using Org.BouncyCastle.Asn1.Pkcs;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.Security;
@@ -34,9 +38,14 @@ namespace Lantevan.LocalSignTray.Tests
 				Assert.False((bool)ServiceFixture.Call("CreateCertificateRequestTask", badTask)["IsSuccessful"]);
 			}
 
-			string rawData = (string)ServiceFixture.Call("CreateCertificateRequestTask",
-				new { RequestId = "r", Subject = "CN=Test User, O=Test", ExtendedKeyUsages = new[] { ClientAuthentication } })["RawData"];
-			var request = new Pkcs10CertificationRequest(Convert.FromBase64String(rawData));
+			Pkcs10CertificationRequest request;
+			do
+			{
+				string rawData = (string)ServiceFixture.Call("CreateCertificateRequestTask",
+					new { RequestId = "r", Subject = "CN=Test User, O=Test", ExtendedKeyUsages = new[] { ClientAuthentication } })["RawData"];
+				request = new Pkcs10CertificationRequest(Convert.FromBase64String(rawData));
+			}
+			while (!MonoKeepsKeyOf(request));
 			Assert.True(request.Verify());
 			CertificationRequestInfo info = request.GetCertificationRequestInfo();
 			Assert.Equal("CN=Test User,O=Test", info.Subject.ToString());
@@ -55,6 +64,18 @@ namespace Lantevan.LocalSignTray.Tests
 
 			X509Certificate2 unrequested = TestCertificates.Load("untrusted");
 			Assert.False(Install(Issue(new X509Name(unrequested.Subject), DotNetUtilities.GetRsaPublicKey(unrequested.GetRSAPublicKey()))));
+		}
+
+		/// <summary>
+		/// Mono attaches no private key to a certificate when D, DP, DQ or InverseQ of the key starts with a zero byte
+		/// that DER would drop (about one key in sixty); Windows keeps every key, so such a request is made again.
+		/// </summary>
+		private static bool MonoKeepsKeyOf(Pkcs10CertificationRequest request)
+		{
+			string publicKey = Convert.ToBase64String(((RsaKeyParameters)request.GetPublicKey()).Modulus.ToByteArrayUnsigned());
+			var key = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = new CertificateRequestStore().GetContainerName(publicKey) });
+			RSAParameters parameters = key.ExportParameters(true);
+			return new[] { parameters.D, parameters.DP, parameters.DQ, parameters.InverseQ }.All(x => x[0] != 0 || x[1] >= 0x80);
 		}
 
 		private static bool Install(X509Certificate2 certificate)
