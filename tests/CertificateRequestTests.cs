@@ -68,12 +68,16 @@ namespace Lantevan.LocalSignTray.Tests
 
 		/// <summary>
 		/// Mono attaches no private key to a certificate when D, DP, DQ or InverseQ of the key starts with a zero byte
-		/// that DER would drop (about one key in sixty); Windows keeps every key, so such a request is made again.
+		/// that DER would drop (about one key in fifty); Windows keeps every key, so such a request is made again.
 		/// </summary>
 		private static bool MonoKeepsKeyOf(Pkcs10CertificationRequest request)
 		{
-			string publicKey = Convert.ToBase64String(((RsaKeyParameters)request.GetPublicKey()).Modulus.ToByteArrayUnsigned());
-			var key = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = new CertificateRequestStore().GetContainerName(publicKey) });
+			string publicKey = CertificateRequestStore.GetPublicKey(DotNetUtilities.ToRSA((RsaKeyParameters)request.GetPublicKey()));
+			var key = new RSACryptoServiceProvider(new CspParameters
+			{
+				KeyContainerName = new CertificateRequestStore().GetContainerName(publicKey),
+				Flags = CspProviderFlags.UseExistingKey
+			});
 			RSAParameters parameters = key.ExportParameters(true);
 			return new[] { parameters.D, parameters.DP, parameters.DQ, parameters.InverseQ }.All(x => x[0] != 0 || x[1] >= 0x80);
 		}
