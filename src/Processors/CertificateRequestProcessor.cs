@@ -72,7 +72,7 @@ namespace Lantevan.LocalSignTray.Processors
 		{
 			var certificateRequestParameters = new CertificateRequestParameters
 			{
-				ExtеndedKeyUsages = certificateRequestDocument.ExtendedKeyUsages,
+				ExtendedKeyUsages = certificateRequestDocument.ExtendedKeyUsages,
 				Subject = certificateRequestDocument.Subject,
 				CryptoProvider = certificateRequestDocument.CryptoProvider,
 				ContainerNameForCsp = certificateRequestDocument.PrivateKeyContainerName.NameForCsp

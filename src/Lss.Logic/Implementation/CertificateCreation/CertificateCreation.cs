@@ -14,7 +14,7 @@ namespace Lantevan.Lss.Logic.Implementation.CertificateCreation
 {
 	public sealed class CertificateRequestParameters
 	{
-		public string[] ExtеndedKeyUsages { get; set; }
+		public string[] ExtendedKeyUsages { get; set; }
 
 		public string Subject { get; set; }
 
@@ -64,7 +64,7 @@ namespace Lantevan.Lss.Logic.Implementation.CertificateCreation
 			{
 				AsymmetricCipherKeyPair keyPair = DotNetUtilities.GetRsaKeyPair(key);
 				var request = new Pkcs10CertificationRequest("SHA256WITHRSA", new X509Name(parameters.Subject), keyPair.Public,
-					CreateAttributes(parameters.ExtеndedKeyUsages), keyPair.Private);
+					CreateAttributes(parameters.ExtendedKeyUsages), keyPair.Private);
 				certificateRequestStore.Add(CertificateRequestStore.GetPublicKey(key), parameters.ContainerNameForCsp);
 				return Convert.ToBase64String(request.GetDerEncoded());
 			}
