@@ -30,8 +30,7 @@ namespace Lantevan.LocalSignTray.Processors
             task.EnctyptedDataAndSign.AssertNotEmpty("Данные для расшифровки и проверки пустые или некорректно закодированы в Base64.");
             DocumentToDecryptAndVerify documentToDecryptAndVerify = new DocumentToDecryptAndVerify(task);
             Authorize(documentToDecryptAndVerify);
-            DecryptAndVerifySignReport result = documentToDecryptAndVerify.DecryptAndVerifySign(decryptor, signatureVerifier);
-            return result;
+            return documentToDecryptAndVerify.DecryptAndVerifySign(decryptor, signatureVerifier);
         }
     }
 }

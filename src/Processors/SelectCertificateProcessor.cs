@@ -66,11 +66,10 @@ namespace Lantevan.LocalSignTray.Processors
 
 		private CertificateReport CreateReport(X509Certificate2 certificate, string requestId)
 		{
-			var result = new CertificateReport(requestId)
+			return new CertificateReport(requestId)
 			{
 				CertificateJson = _certificateStore.ToJson(certificate)
 			};
-			return result;
 		}
 
 		private X509Certificate2 GetSingleCertificateIfPossible()

@@ -58,8 +58,7 @@ namespace Lantevan.LocalSignTray.Processors
 			AuthorizationInfo info = Authorize(document);
 			// The same certificate from authorization is used for signing, and the report carries
 			// the request id back to the caller.
-			SignAndEncryptReport report = document.SignAndEncrypt(info.Certificate, _signer, _encryptor, task.RequestId);
-			return report;
+			return document.SignAndEncrypt(info.Certificate, _signer, _encryptor, task.RequestId);
 		}
 	}
 }

@@ -50,8 +50,7 @@ namespace Lantevan.LocalSignTray.Processors
 			// The certificate used for signing comes only from authorization, so signing never
 			// runs without it.
 			AuthorizationInfo info = Authorize(document);
-			X509Certificate2 certificate = info.Certificate;
-			return document.Sign(certificate, _signer);
+			return document.Sign(info.Certificate, _signer);
 		}
 	}
 }

@@ -55,12 +55,11 @@ namespace Lantevan.LocalSignTray.Processors.Base
         }
         private ErrorReport CreateErrorReport(Exception exception, string requestId)
         {
-            ErrorReport result = new ErrorReport(requestId)
+            return new ErrorReport(requestId)
             {
                 IsSuccessful = false,
                 ErrorMessage = exception.Message
             };
-            return result;
         }
         private ReportBase ProcessTask(TTask task)
         {
