@@ -4,6 +4,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using Lantevan.Lss.Logic;
+using Lantevan.Lss.Logic.Implementation;
 using Lantevan.Lss.Logic.Implementation.CertificateCreation;
 using Org.BouncyCastle.Asn1.Pkcs;
 using Org.BouncyCastle.Asn1.X509;
@@ -73,12 +74,11 @@ namespace Lantevan.LocalSignTray.Tests
 		private static bool MonoKeepsKeyOf(Pkcs10CertificationRequest request)
 		{
 			string publicKey = CertificateRequestStore.GetPublicKey(DotNetUtilities.ToRSA((RsaKeyParameters)request.GetPublicKey()));
-			var key = new RSACryptoServiceProvider(new CspParameters
+			RSAParameters parameters;
+			using (RSACryptoServiceProvider key = PrivateKeyLinkStore.OpenKey(new CertificateRequestStore().GetContainerName(publicKey)))
 			{
-				KeyContainerName = new CertificateRequestStore().GetContainerName(publicKey),
-				Flags = CspProviderFlags.UseExistingKey
-			});
-			RSAParameters parameters = key.ExportParameters(true);
+				parameters = key.ExportParameters(true);
+			}
 			return new[] { parameters.D, parameters.DP, parameters.DQ, parameters.InverseQ }.All(x => x[0] != 0 || x[1] >= 0x80);
 		}
 
